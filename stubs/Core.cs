@@ -269,12 +269,16 @@ namespace UnityEngine
             sceneLoaded?.Invoke(name);
         }
 
-        /// <summary>One frame: Start where due, Update, coroutines, LateUpdate, then destroys and a scene load.</summary>
-        public static void Frame(float seconds)
+        /// <summary>
+        /// One frame: Start where due, the host's UI events (as the EventSystem's Update), Update,
+        /// coroutines, LateUpdate, then destroys and a scene load.
+        /// </summary>
+        public static void Frame(float seconds, Action uiEvents = null)
         {
             Time.Advance(seconds);
             ForActive(c => c.WakeOnce());
             ForActive(c => { if (c is MonoBehaviour b && b.enabled && !b.started) b.Begin(); });
+            uiEvents?.Invoke();
             ForActive(c => { if (c is MonoBehaviour b && b.enabled && b.started) b.updateCall?.Invoke(); });
             foreach (Coroutine coroutine in coroutines.ToArray())
             {
