@@ -1210,6 +1210,7 @@ public class GameManager : MonoBehaviour
         yield return ShowCreditsText(creditsMoral, creditsMoralPauseBefore, creditsMoralHold);
 
         yield return ShowDedicationScreen();
+        yield return ShowCreditsButton();
 
         if (creditsMusicSource != null)
         {
