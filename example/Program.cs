@@ -20,6 +20,8 @@ public static class Program
         }
         string line;
         while (!Application.quitRequested && (line = Console.ReadLine()) != null) Host.Run(line);
+        // Конец ввода закрывает игру, как закрытие окна: PlayerPrefs сохраняются
+        if (!Application.quitRequested) Application.Quit();
         return 0;
     }
 }

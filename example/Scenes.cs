@@ -37,11 +37,8 @@ public static class Scenes
         Button("Quit", menu.mainMenuPanel, menu.QuitGame);
 
         menu.settingsPanel = new GameObject("SettingsPanel");
-        menu.volumeSlider = Slider("Volume", menu.settingsPanel, menu.SetVolume);
-        menu.resolutionDropdown = Dropdown(menu.settingsPanel, menu.SetResolution);
-        menu.fovSlider = Slider("FOV", menu.settingsPanel, menu.SetFOV);
-        menu.sensitivitySlider = Slider("Sensitivity", menu.settingsPanel, menu.SetSensitivity);
-        Button("Back", menu.settingsPanel, menu.CloseSettings);
+        (menu.volumeSlider, menu.resolutionDropdown, menu.fovSlider, menu.sensitivitySlider) =
+            Settings(menu.settingsPanel, menu.SetVolume, menu.SetResolution, menu.SetFOV, menu.SetSensitivity, menu.CloseSettings);
 
         menu.fadeScreen = Overlay("FadeScreen", 0f, true);
         Music("MenuMusic", "menu_music");
@@ -143,11 +140,8 @@ public static class Scenes
         Button("Settings", pause.pauseMenuPanel, pause.OpenSettings);
         Button("MainMenu", pause.pauseMenuPanel, pause.LoadMainMenu);
         pause.settingsPanel = new GameObject("PauseSettings");
-        pause.volumeSlider = Slider("Volume", pause.settingsPanel, pause.SetVolume);
-        pause.resolutionDropdown = Dropdown(pause.settingsPanel, pause.SetResolution);
-        pause.fovSlider = Slider("FOV", pause.settingsPanel, pause.SetFOV);
-        pause.sensitivitySlider = Slider("Sensitivity", pause.settingsPanel, pause.SetSensitivity);
-        Button("Back", pause.settingsPanel, pause.CloseSettings);
+        (pause.volumeSlider, pause.resolutionDropdown, pause.fovSlider, pause.sensitivitySlider) =
+            Settings(pause.settingsPanel, pause.SetVolume, pause.SetResolution, pause.SetFOV, pause.SetSensitivity, pause.CloseSettings);
         pause.virtualCamera = virtualCamera;
         pause.inputController = input;
         pause.pauseMusic = Sound("PauseMusic", "pause_music", true);
@@ -188,11 +182,13 @@ public static class Scenes
         return hover.gameObject;
     }
 
-    static Slider Slider(string name, GameObject panel, Action<float> onValueChanged)
+    /// <summary>The settings panel's controls, the same in the main menu and the pause menu.</summary>
+    static (Slider, TMP_Dropdown, Slider, Slider) Settings(GameObject panel, Action<float> volume, Action<int> resolution,
+        Action<float> fov, Action<float> sensitivity, Action back)
     {
-        Slider slider = Add<Slider>(name, panel);
-        Wire(slider.gameObject).onValueChanged = onValueChanged;
-        return slider;
+        var controls = (Slider("Volume", panel, volume), Dropdown(panel, resolution), Slider("FOV", panel, fov), Slider("Sensitivity", panel, sensitivity));
+        Button("Back", panel, back);
+        return controls;
     }
 
     static TMP_Dropdown Dropdown(GameObject panel, Action<int> onValueChanged)
@@ -200,6 +196,13 @@ public static class Scenes
         TMP_Dropdown dropdown = Add<TMP_Dropdown>("Resolution", panel);
         Wire(dropdown.gameObject).onValueChanged = value => onValueChanged((int)value);
         return dropdown;
+    }
+
+    static Slider Slider(string name, GameObject panel, Action<float> onValueChanged)
+    {
+        Slider slider = Add<Slider>(name, panel);
+        Wire(slider.gameObject).onValueChanged = onValueChanged;
+        return slider;
     }
 
     static GameObject ConsoleButton(string name, Action onClick)

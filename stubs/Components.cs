@@ -92,14 +92,8 @@ namespace UnityEngine
 
     public class Gradient
     {
-        public GradientColorKey[] colorKeys { get; private set; }
-        public GradientAlphaKey[] alphaKeys { get; private set; }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
+        // Нечего рисовать: ключи градиента не нужны
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { }
     }
 
     public class LineRenderer : Behaviour

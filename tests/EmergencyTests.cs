@@ -107,23 +107,17 @@ public class EmergencyTests : GameTest
         ReachEmergency();
         Countdown(30f);
         Run("click AZ5", "wait 20", "key Space", "wait 3.5");
-        Run("click Tumbler1", "click Tumbler2", "click Tumbler3");
-        Balance();
-        Run("wait 3.1");
+        PlayToEmergency();
         Countdown(-0.1f);
         Run("wait 6.5");
         Assert.Matches(@"^Предыдущие попытки: вмешательство\nзафиксировано на 10\.\d сек\.$", Text("Status"));
 
         Run("wait 69", "click Retry", "wait 3");
         Assert.Equal("MainGame", Engine.sceneName);
-        Run("click Tumbler1", "click Tumbler2", "click Tumbler3");
-        Balance();
-        Run("wait 3.1");
+        PlayToEmergency();
         Countdown(20f);
         Run("click Tumbler1", "wait 20", "key Space", "wait 3.5");
-        Run("click Tumbler1", "click Tumbler2", "click Tumbler3");
-        Balance();
-        Run("wait 3.1");
+        PlayToEmergency();
         Countdown(-0.1f);
         Run("wait 6.5");
         Assert.Matches(@"^Предыдущие попытки: вмешательство\nзафиксировано на 10\.\d сек / 20\.\d сек\.$", Text("Status"));

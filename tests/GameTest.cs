@@ -52,10 +52,16 @@ public abstract class GameTest : IDisposable
         }
     }
 
-    /// <summary>Plays MainGame through the tumblers and the balance into the emergency.</summary>
+    /// <summary>Starts MainGame and plays it into the emergency.</summary>
     protected static void ReachEmergency()
     {
         Start("MainGame");
+        PlayToEmergency();
+    }
+
+    /// <summary>Plays from phase 1 through the tumblers and the balance into the emergency.</summary>
+    protected static void PlayToEmergency()
+    {
         Run("click Tumbler1", "click Tumbler2", "click Tumbler3");
         Balance();
         Run("wait 3.1");
