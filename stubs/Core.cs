@@ -187,6 +187,7 @@ namespace UnityEngine
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object waiting;
         float resumeAt;
+        internal int steppedFrame;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -205,6 +206,7 @@ namespace UnityEngine
         /// <summary>Runs to the next yield; a yielded IEnumerator runs nested in its place.</summary>
         internal void Advance()
         {
+            steppedFrame = Time.frameCount;
             while (!done && stack.Count > 0)
             {
                 IEnumerator top = stack.Peek();
@@ -282,7 +284,8 @@ namespace UnityEngine
             ForActive(c => { if (c is MonoBehaviour b && b.enabled && b.started) b.updateCall?.Invoke(); });
             foreach (Coroutine coroutine in coroutines.ToArray())
             {
-                if (!coroutine.done && Running(coroutine) && coroutine.Ready) coroutine.Advance();
+                // Корутина, только что дошедшая до yield, продолжается не раньше следующего кадра
+                if (!coroutine.done && Running(coroutine) && coroutine.steppedFrame != Time.frameCount && coroutine.Ready) coroutine.Advance();
             }
             coroutines.RemoveAll(c => c.done || !Running(c));
             ForActive(c => { if (c is MonoBehaviour b && b.enabled && b.started) b.lateUpdateCall?.Invoke(); });

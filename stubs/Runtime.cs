@@ -15,6 +15,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         internal static float unscaledTime;
+        internal static int frameCount;
 
         internal static void Advance(float seconds)
         {
@@ -22,6 +23,7 @@ namespace UnityEngine
             deltaTime = seconds * timeScale;
             time += deltaTime;
             unscaledTime += seconds;
+            frameCount++;
         }
     }
 

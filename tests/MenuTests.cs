@@ -50,13 +50,13 @@ public class MenuTests : GameTest
         Start("BriefingScene");
         Run("wait 3", "key Space", "wait 1.4", "key Space");
         Assert.InRange(Get<CanvasGroup>("ContinueText").alpha, 0.3f, 0.99f);
-        Run("wait 0.1");
+        Run("wait 0.2");
         Assert.True(Get<Image>("FadeScreen").color.a < 0.01f);
         Assert.True(Get<AudioSource>("BriefingMusic").volume == 1f);
 
         Run("key Space", "wait 0.75");
         Assert.InRange(Get<AudioSource>("BriefingMusic").volume, 0.3f, 0.7f);
-        Run("wait 0.8");
+        Run("wait 0.9");
         Assert.Equal("MainGame", Engine.sceneName);
         Assert.True(PersistentMusic.instance == null);
     }
