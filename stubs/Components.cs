@@ -54,7 +54,6 @@ namespace UnityEngine
     {
         readonly HashSet<string> properties;
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        readonly HashSet<string> keywords = new HashSet<string>();
 
         /// <summary>Stand-in only: a material whose shader has the named properties.</summary>
         public Material(params string[] shaderProperties)
@@ -67,13 +66,13 @@ namespace UnityEngine
             name = source.name;
             properties = new HashSet<string>(source.properties);
             colors = new Dictionary<string, Color>(source.colors);
-            keywords = new HashSet<string>(source.keywords);
         }
 
         public bool HasProperty(string name) => properties.Contains(name);
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out Color value) ? value : default;
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+        // Нечего рендерить: ключевые слова шейдера не нужны
+        public void EnableKeyword(string keyword) { }
     }
 
     public struct GradientColorKey
@@ -100,16 +99,10 @@ namespace UnityEngine
     {
         Material ownMaterial;
         bool instanced;
-        Vector3[] positions = new Vector3[0];
 
+        public int positionCount;
         public bool useWorldSpace = true;
         public Gradient colorGradient = new Gradient();
-
-        public int positionCount
-        {
-            get => positions.Length;
-            set => System.Array.Resize(ref positions, value);
-        }
 
         /// <summary>Reading it gives this renderer its own copy of the material, as in Unity.</summary>
         public Material material
@@ -127,7 +120,8 @@ namespace UnityEngine
             }
         }
 
-        public void SetPosition(int index, Vector3 position) => positions[index] = position;
+        // Нечего рисовать: точки линии не нужны
+        public void SetPosition(int index, Vector3 position) { }
     }
 
     public class CanvasGroup : Behaviour

@@ -80,9 +80,9 @@ namespace UnityEngine
 
         public T GetComponent<T>() where T : Component => (T)GetComponent(typeof(T));
 
-        public Component GetComponent(Type type) => components.Find(c => type.IsInstanceOfType(c) && !c.destroyed);
+        public Component GetComponent(Type type) => components.Find(type.IsInstanceOfType);
 
-        public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
     }
 
     public class Component : Object
@@ -260,7 +260,8 @@ namespace UnityEngine
             pendingScene = null;
             foreach (GameObject go in objects.ToArray())
             {
-                if (!Root(go).kept) Kill(go);
+                // Корни, не оставленные DontDestroyOnLoad, уходят вместе с детьми
+                if (go.transform.parent == null && !go.kept) Kill(go);
             }
             sceneName = name;
             building = true;
@@ -311,8 +312,6 @@ namespace UnityEngine
         }
 
         static bool Running(Coroutine coroutine) => coroutine.owner.Alive && coroutine.owner.gameObject.activeInHierarchy;
-
-        static GameObject Root(GameObject go) => go.transform.parent == null ? go : Root(go.transform.parent.gameObject);
 
         static void ForActive(Action<Component> call)
         {

@@ -46,8 +46,7 @@ public class ConsoleTests : GameTest
     public void HoldingTheBalanceForTheStabilizationTimeStartsTheEmergency()
     {
         Start("MainGame");
-        Run("click Tumbler1", "click Tumbler2", "click Tumbler3");
-        Balance();
+        PlayToBalance();
         Assert.StartsWith("СИНХРОНИЗАЦИЯ СИСТЕМ", Text("Status"));
         Assert.True(Get<AudioSource>("Sync").isPlaying);
         Run("wait 2.9");
@@ -60,8 +59,7 @@ public class ConsoleTests : GameTest
     public void TheControlsDoNothingInsideTolerance()
     {
         Start("MainGame");
-        Run("click Tumbler1", "click Tumbler2", "click Tumbler3");
-        Balance();
+        PlayToBalance();
         float power = Game.currentPower, pressure = Game.currentPressure;
         Run("click PowerUp", "click PressureDown");
         Assert.Equal(power, Game.currentPower);

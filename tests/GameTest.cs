@@ -59,11 +59,17 @@ public abstract class GameTest : IDisposable
         PlayToEmergency();
     }
 
-    /// <summary>Plays from phase 1 through the tumblers and the balance into the emergency.</summary>
-    protected static void PlayToEmergency()
+    /// <summary>Plays from phase 1 through the tumblers into a balance inside tolerance.</summary>
+    protected static void PlayToBalance()
     {
         Run("click Tumbler1", "click Tumbler2", "click Tumbler3");
         Balance();
+    }
+
+    /// <summary>Plays from phase 1 through the tumblers and the balance into the emergency.</summary>
+    protected static void PlayToEmergency()
+    {
+        PlayToBalance();
         Run("wait 3.1");
     }
 
