@@ -263,6 +263,7 @@ public class GameManager : MonoBehaviour
     private GamePhase currentPhase;
     private float initialPower;
     private float initialPressure;
+    private float initialAmbientVolume;
 
     private void Start()
     {
@@ -275,6 +276,7 @@ public class GameManager : MonoBehaviour
         initialEmergencyTimer = emergencyTimer;
         initialMeltdownTimer = meltdownTimer;
         initialSilenceTimer = silenceTimer;
+        if (ambientSource != null) initialAmbientVolume = ambientSource.volume;
 
         HideCreditsUI();
 
@@ -1584,6 +1586,8 @@ public class GameManager : MonoBehaviour
         if (explosionEffect != null)
             explosionEffect.SetActive(false);
 
+        // Титры приглушают гул до нуля — возвращаем громкость сцены
+        if (ambientSource != null) ambientSource.volume = initialAmbientVolume;
         if (ambientSource != null && !ambientSource.isPlaying)
             ambientSource.Play();
 

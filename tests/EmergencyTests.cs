@@ -114,6 +114,7 @@ public class EmergencyTests : GameTest
 
         Run("wait 69", "click Retry", "wait 3");
         Assert.Equal("MainGame", Engine.sceneName);
+        Assert.True(Game.ambientSource.isPlaying && Game.ambientSource.volume == 1f);
         PlayToEmergency();
         Countdown(20f);
         Run("click Tumbler1", "wait 20", "key Space", "wait 3.5");
