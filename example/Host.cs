@@ -19,6 +19,7 @@ public static class Host
     public static TextWriter output = Console.Out;
     static readonly Dictionary<Transform, (Vector3 position, Quaternion rotation, Vector3 scale)> rest =
         new Dictionary<Transform, (Vector3, Quaternion, Vector3)>();
+    static readonly Dictionary<AudioSource, int> heard = new Dictionary<AudioSource, int>();
 
     public static void Start(string scene)
     {
@@ -152,7 +153,7 @@ public static class Host
             case Slider slider: return Invariant($"slider {slider.value:0.##}");
             case TMP_Dropdown dropdown: return $"dropdown {dropdown.value} \"{dropdown.options.ElementAtOrDefault(dropdown.value)}\"";
             case Light light: return Invariant($"light {(light.enabled ? "on" : "off")} {light.intensity:0.##}");
-            case AudioSource audio: return audio.isPlaying ? Invariant($"playing {audio.clip?.name} volume {audio.volume:0.##}") : null;
+            case AudioSource audio: return Sound(audio);
             case LineRenderer line: return line.enabled ? $"line on {line.material?.GetColor("_BaseColor")}" : "line off";
             case CinemachineCamera camera: return Invariant($"FOV {camera.Lens.FieldOfView:0.##}");
             case CinemachinePanTilt panTilt: return Invariant($"pan {panTilt.PanAxis.Value:0.##} tilt {panTilt.TiltAxis.Value:0.##}");
@@ -161,6 +162,17 @@ public static class Host
             case Transform transform: return Moved(transform);
             default: return null;
         }
+    }
+
+    /// <summary>The clips a source started since the previous look, then what it still plays.</summary>
+    static string Sound(AudioSource audio)
+    {
+        heard.TryGetValue(audio, out int seen);
+        heard[audio] = audio.played.Count;
+        List<string> shown = new List<string>();
+        if (seen < audio.played.Count) shown.Add("played " + string.Join(", ", audio.played.Skip(seen).Select(clip => clip?.name)));
+        if (audio.isPlaying) shown.Add(Invariant($"playing {audio.clip?.name} volume {audio.volume:0.##}"));
+        return shown.Count > 0 ? string.Join("; ", shown) : null;
     }
 
     static string Moved(Transform t)
