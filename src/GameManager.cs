@@ -927,6 +927,10 @@ public class GameManager : MonoBehaviour
             // 0.45 s. An earlier pending reset is cancelled first, so only one reset runs.
             if (id == currentTumblerProgress)
             {
+                // Верный тумблер отменяет сброс, ждущий после ошибки
+                if (tumblerResetCoroutine != null)
+                    StopCoroutine(tumblerResetCoroutine);
+
                 clickedTumbler.TurnOn();
                 currentTumblerProgress++;
 

@@ -95,6 +95,8 @@ public class LevelStarter : MonoBehaviour
             yield return null; 
         }
         
+        // При нулевой длительности цикл не идёт ни разу, поэтому прозрачность ставим явно
+        fadeScreen.color = endColor;
         fadeScreen.raycastTarget = false;
     }
 }

@@ -19,6 +19,16 @@ public class CameraTests : GameTest
         Run("wait 2.1");
         Assert.Equal(0f, Get<Image>("StartFade").color.a);
         Assert.False(Get<Image>("StartFade").raycastTarget);
+        Get<Image>("StartFade").color = Color.black;
+        GameObject instant = new GameObject("InstantStarter");
+        instant.SetActive(false);
+        LevelStarter starter = instant.AddComponent<LevelStarter>();
+        starter.fadeScreen = Get<Image>("StartFade");
+        starter.fadeDuration = 0f;
+        instant.SetActive(true);
+        Run("wait 0.1");
+        Assert.Equal(0f, Get<Image>("StartFade").color.a);
+        Assert.False(Get<Image>("StartFade").raycastTarget);
     }
 
     [Fact]
