@@ -1728,13 +1728,12 @@ public class GameManager : MonoBehaviour
         {
             blackScreenFade.gameObject.SetActive(true);
             blackScreenFade.color = Color.black;
-            fadeTime = 0f;
-            float fadeTime2 = 1.5f;
+            timer = 0f;
 
-            while (fadeTime < fadeTime2)
+            while (timer < fadeTime)
             {
-                fadeTime += Time.unscaledDeltaTime;
-                blackScreenFade.color = new Color(0f, 0f, 0f, 1f - (fadeTime / fadeTime2));
+                timer += Time.unscaledDeltaTime;
+                blackScreenFade.color = new Color(0f, 0f, 0f, 1f - (timer / fadeTime));
                 yield return null;
             }
             blackScreenFade.gameObject.SetActive(false);
