@@ -1051,8 +1051,8 @@ public class GameManager : MonoBehaviour
         if (powerCurrentText != null) powerCurrentText.text = $"{Mathf.RoundToInt(currentPower)} МВт";
         if (pressureCurrentText != null) pressureCurrentText.text = $"{Mathf.RoundToInt(currentPressure)} атм";
 
-        if (powerTargetText != null) powerTargetText.text = $"Мощность ";
-        if (pressureTargetText != null) pressureTargetText.text = $"Давление ";
+        if (powerTargetText != null) powerTargetText.text = "Мощность ";
+        if (pressureTargetText != null) pressureTargetText.text = "Давление ";
     }
 
     public void EmergencyClick()
