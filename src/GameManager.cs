@@ -925,12 +925,12 @@ public class GameManager : MonoBehaviour
         {
             // The wrong tumbler is briefly flicked on and off, and then everything resets after
             // 0.45 s. An earlier pending reset is cancelled first, so only one reset runs.
+            // Любой новый клик отменяет сброс, ждущий после ошибки
+            if (tumblerResetCoroutine != null)
+                StopCoroutine(tumblerResetCoroutine);
+
             if (id == currentTumblerProgress)
             {
-                // Верный тумблер отменяет сброс, ждущий после ошибки
-                if (tumblerResetCoroutine != null)
-                    StopCoroutine(tumblerResetCoroutine);
-
                 clickedTumbler.TurnOn();
                 currentTumblerProgress++;
 
@@ -943,9 +943,6 @@ public class GameManager : MonoBehaviour
             {
                 currentTumblerProgress = 1;
                 StartCoroutine(FlickWrongTumbler(clickedTumbler));
-
-                if (tumblerResetCoroutine != null)
-                    StopCoroutine(tumblerResetCoroutine);
 
                 tumblerResetCoroutine = StartCoroutine(ResetAllTumblersAfterDelay(0.45f));
             }
